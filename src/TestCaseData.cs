@@ -1,0 +1,47 @@
+using Talvavan.CPT.PostProcessing.Dump.ClockFreq;
+using Talvavan.CPT.PostProcessing.Dump.GDHS;
+using Talvavan.CPT.PostProcessing.Dump.PLL;
+using Talvavan.CPT.PostProcessing.Dump.Scores;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+
+namespace DB_BD_Data_Parser
+{
+    /// <summary>
+    /// Dump, score and power data gathered for one test case, as used to fill the report.
+    /// </summary>
+    public class TestCaseData
+    {
+        public string TestCaseId { get; set; }
+        public Dictionary<string, PllDumpItem> PllDumpItems { get; set; }
+        public Dictionary<string, ClockDumpItem> ClockDumpItems { get; set; }
+        public Dictionary<string, GdhsDumpItem> GdhsDumpItems { get; set; }
+        /// <summary>
+        /// A single string, unlike the other dumps, which are dictionaries keyed by name.
+        /// </summary>
+        public string PmuDumpItems { get; set; }
+        public Dictionary<string, ScoresDumpItem> ScoresItemsMap { get; set; }
+        /// <summary>
+        /// Outer key is a run, inner key a rail; each run keeps its own set of power rail results.
+        /// </summary>
+        public Dictionary<string, Dictionary<string, DbBdPowerRailItem>> RunToPowerRailItemsMap { get; set; }
+
+        /// <summary>
+        /// Each map is stored by reference, not copied, so later changes by the caller show up
+        /// here.
+        /// </summary>
+        public TestCaseData(string testCaseId, Dictionary<string, PllDumpItem> pllDumpItems,
+            Dictionary<string, ClockDumpItem> clockDumpItems, Dictionary<string, GdhsDumpItem> gdhsDumpItems,
+          string pmuDumpItems, Dictionary<string, ScoresDumpItem> benchmarkScores,
+            Dictionary<string, Dictionary<string, DbBdPowerRailItem>> runToPowerRailItemsMap)
+        {
+            TestCaseId = testCaseId;
+            PllDumpItems = pllDumpItems;
+            ClockDumpItems = clockDumpItems;
+            GdhsDumpItems = gdhsDumpItems;
+            PmuDumpItems = pmuDumpItems;
+            ScoresItemsMap = benchmarkScores;
+            RunToPowerRailItemsMap = runToPowerRailItemsMap;
+        }
+    }
+}
