@@ -302,10 +302,11 @@ namespace DB_BD_Data_Parser
 
             Log.WriteLineFormat("Populating Scores Template For tab '{0}'", "Score");
 
-            // The "Results" entry is looked up without a check, so this throws
-            // KeyNotFoundException when no test case folder or id is named "Results". The lookup
-            // is case-insensitive because every caller builds the map with
+            // Only a test case folder named "Results" holds scores; without one there is nothing
+            // to fill. The lookup is case-insensitive because every caller builds the map with
             // InvariantCultureIgnoreCase.
+            if (!testCaseDatas.ContainsKey("Results"))
+                return StatusResult.Success;
             Dictionary<string, ScoresDumpItem> scoresItemsMap = testCaseDatas["Results"].ScoresItemsMap;
 
             for (int row = headerRow + 1; row < spreadsheet.Cells.GetLength(0); row++)
@@ -1007,7 +1008,7 @@ namespace DB_BD_Data_Parser
                 outputFilePath = Path.GetFileName(outputFilePath);
                 // The output is always placed in the test suite directory, not beside the
                 // template.
-                outputFilePath = outputDirectory + "\\" + outputFilePath;
+                outputFilePath = Path.Combine(outputDirectory, outputFilePath);
 
                 SLDocument templateSpreadSheetLightDoc = null;
 
@@ -1095,13 +1096,13 @@ namespace DB_BD_Data_Parser
                     // Excel is quit here even after an exception, so no hidden Excel process is
                     // left running.
                     excelApp.Quit();
-                    Marshal.ReleaseComObject(excelApp);
+                    if (Marshal.IsComObject(excelApp)) Marshal.ReleaseComObject(excelApp);
                 }
 
                 //release
                 if (excelWorkbook != null)
                 {
-                    Marshal.ReleaseComObject(excelWorkbook);
+                    if (Marshal.IsComObject(excelWorkbook)) Marshal.ReleaseComObject(excelWorkbook);
                 }
 
             }
@@ -1535,7 +1536,7 @@ namespace DB_BD_Data_Parser
             ExcelWorkbookWriter xmlWriter = new ExcelWorkbookWriter();
             // The generic workbook is always written to dumps.xlsx in the suite directory,
             // replacing any earlier file with that name.
-            string excelFilePath = testSuiteDirectory + "\\dumps.xlsx";
+            string excelFilePath = Path.Combine(testSuiteDirectory, "dumps.xlsx");
 
             return xmlWriter.WriteWorkBook(excelFilePath, spreadsheets);
         }
@@ -1988,7 +1989,7 @@ namespace DB_BD_Data_Parser
                             targetDir = rootUdasLogDirectoryPath;
 
                             if (intervalsBreakDown)
-                                targetDir += "\\UDAS_main";
+                                targetDir = Path.Combine(targetDir, "UDAS_main");
                             if (!Directory.Exists(targetDir))
                             {
                                 return StatusResult.Error("Udas directory for interval " + request.ID + " not found.", null);
@@ -2006,7 +2007,7 @@ namespace DB_BD_Data_Parser
                             targetDir = rootUdasLogDirectoryPath;
 
                             if (intervalsBreakDown)
-                                targetDir += "\\UDAS_main";
+                                targetDir = Path.Combine(targetDir, "UDAS_main");
                             if (!Directory.Exists(targetDir))
                             {
                                 return StatusResult.Error("Udas directory for interval " + request.ID + " not found.", null);
@@ -2023,7 +2024,7 @@ namespace DB_BD_Data_Parser
                             // With breakdown on, every other interval has its own UDAS folder
                             // named after its id and is read whole.
                             analysisInterval = new Interval(true);
-                            targetDir = rootUdasLogDirectoryPath + "\\" + request.ID;
+                            targetDir = Path.Combine(rootUdasLogDirectoryPath, request.ID);
                             if (!Directory.Exists(targetDir))
                             {
                                 return StatusResult.Error("Udas directory for interval " + request.ID + " not found.", null);
@@ -2222,8 +2223,8 @@ namespace DB_BD_Data_Parser
             testCaseDatas = new Dictionary<string, TestCaseData>(StringComparer.InvariantCultureIgnoreCase);
 
             // The test id is taken from the parent folder of the run path. A path without a
-            // backslash makes LastIndexOf return -1 and Substring throw.
-            string udasDirectory = testRunDirectory.Substring(0,testRunDirectory.LastIndexOf("\\"));
+            // directory separator makes LastIndexOf return -1 and Substring throw.
+            string udasDirectory = testRunDirectory.Substring(0,testRunDirectory.LastIndexOf(Path.DirectorySeparatorChar));
 
             string testId = Path.GetFileName(udasDirectory);
 
@@ -2303,7 +2304,7 @@ namespace DB_BD_Data_Parser
                     if (Path.GetFileName(udasDirectory).EndsWith("ForcedDeviceCrash"))
                         {
                         Log.WriteLineFormat("Checking PMU logs");
-                        string pmuPath = udasDirectory + "\\mpssperf_circular_buffer_dump.csv";
+                        string pmuPath = Path.Combine(udasDirectory, "mpssperf_circular_buffer_dump.csv");
                         if (File.Exists(pmuPath))
                             {
                             pmuDumpItemPath = pmuPath;
@@ -2379,7 +2380,7 @@ namespace DB_BD_Data_Parser
 
                 // rename search path name in the file name
                 if ( testDirectory != options.TestSuiteDirectory )
-                    testFolderName = Path.GetFileName(options.TestSuiteDirectory) + "_" + testDirectory.Substring(options.TestSuiteDirectory.Length + 1).Replace('\\', '_');
+                    testFolderName = Path.GetFileName(options.TestSuiteDirectory) + "_" + testDirectory.Substring(options.TestSuiteDirectory.Length + 1).Replace(Path.DirectorySeparatorChar, '_');
                 else
                     testFolderName = Path.GetFileName(testDirectory);
 
@@ -2392,7 +2393,7 @@ namespace DB_BD_Data_Parser
                     return StatusResult.ErrorFormat("Error in get test case data at path '{0}'", testDirectory);
                 }
 
-                TestCaseData testCaseData = new TestCaseData(testId: tesultID, runToPowerRailItemsMap: runToPowerRailItemsMap);
+                TestCaseData testCaseData = new TestCaseData(testCaseId: tesultID, runToPowerRailItemsMap: runToPowerRailItemsMap);
 
                 testCaseDatas[testCaseData.TestCaseId] = testCaseData;
                 Log.NewLine();
@@ -2462,11 +2463,11 @@ namespace DB_BD_Data_Parser
 
                 // Excel lock files named "~$..." are ignored. A use case is applied only when
                 // exactly one *_li2.xlsx is present.
-                string[] potentialLi2Files = Directory.GetFiles(testRunDirectory, "*.xlsx", SearchOption.TopDirectoryOnly).Where(f => f.EndsWith("_li2.xlsx")).Where(f => !f.Contains("\\~$")).ToArray();
+                string[] potentialLi2Files = Directory.GetFiles(testRunDirectory, "*.xlsx", SearchOption.TopDirectoryOnly).Where(f => f.EndsWith("_li2.xlsx")).Where(f => !f.Contains(Path.DirectorySeparatorChar + "~$")).ToArray();
                 if (potentialLi2Files.Length == 1 && File.Exists(potentialLi2Files[0]))
                     li2FilePath = potentialLi2Files[0];
 
-                string udasDirectory = testRunDirectory + "\\UDAS";
+                string udasDirectory = Path.Combine(testRunDirectory, "UDAS");
 
                 if (!Directory.Exists(udasDirectory))
                     return StatusResult.Error("UDAS Directory not found.", null);
@@ -2485,7 +2486,7 @@ namespace DB_BD_Data_Parser
                 else
                 {
                     Log.WriteLineFormat("Parsing Power Rails With Use Case For '{0} - {1}'", testCaseId, runName);
-                    string qdssLogFilePath = testRunDirectory + "\\QDSS\\qdss.txt";
+                    string qdssLogFilePath = Path.Combine(testRunDirectory, "QDSS", "qdss.txt");
                     if (!File.Exists(qdssLogFilePath))
                         qdssLogFilePath = null;
 

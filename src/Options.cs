@@ -1,26 +1,22 @@
 using Microsoft.Office.Interop.Excel;
-using Talvavan.CPT.Core;
-using Talvavan.CPT.PostProcessing.Data.Engine.Requests;
-using Talvavan.CPT.PostProcessing.Data.Engine.Requests.Intervals;
-using Talvavan.CPT.PostProcessing.Data.Engine.Requests.Metrics.UDAS;
-using Talvavan.CPT.PostProcessing.Data.Engine.Results;
-using Talvavan.CPT.PostProcessing.Data.Logs.UDAS;
-using Talvavan.CPT.PostProcessing.Data.Logs.UDAS.Parsing;
-using Talvavan.CPT.PostProcessing.Data.Power;
-using Talvavan.CPT.PostProcessing.Data.Waveforms;
-using Talvavan.CPT.PostProcessing.Dump.ClockFreq;
-using Talvavan.CPT.PostProcessing.Dump.GDHS;
-using Talvavan.CPT.PostProcessing.Dump.PLL;
-using Talvavan.CPT.PostProcessing.Dump.Scores;
-using Talvavan.CPT.PostProcessing.Excel.Parsing;
-using Talvavan.CPT.PostProcessing.Excel.Writing;
-using Talvavan.CPT.PostProcessing.LogIntegrator.SpreadsheetApp;
+using Qualcomm.CPT.Core;
+using Qualcomm.CPT.PostProcessing.Data.Engine.Requests;
+using Qualcomm.CPT.PostProcessing.Data.Engine.Requests.Intervals;
+using Qualcomm.CPT.PostProcessing.Data.Engine.Requests.Metrics.UDAS;
+using Qualcomm.CPT.PostProcessing.Data.Engine.Results;
+using Qualcomm.CPT.PostProcessing.Data.Logs.UDAS;
+using Qualcomm.CPT.PostProcessing.Data.Logs.UDAS.Parsing;
+using Qualcomm.CPT.PostProcessing.Data.Waveforms;
+using Qualcomm.CPT.PostProcessing.Dump.ClockFreq;
+using Qualcomm.CPT.PostProcessing.Dump.GDHS;
+using Qualcomm.CPT.PostProcessing.Dump.PLL;
+using Qualcomm.CPT.PostProcessing.Dump.Scores;
+using Qualcomm.CPT.PostProcessing.Excel.Parsing;
+using Qualcomm.CPT.PostProcessing.Excel.Writing;
+using Qualcomm.CPT.PostProcessing.LogIntegrator.SpreadsheetApp;
 using SpreadsheetLight;
 using System;
 using System.Collections.Concurrent;
-using DataCell = Talvavan.CPT.PostProcessing.Excel.Parsing.DataCell;
-using Sheet = Talvavan.CPT.PostProcessing.Excel.Parsing.Sheet;
-using Worksheet = Microsoft.Office.Interop.Excel.Worksheet;
 
 namespace DB_BD_Data_Parser
 {

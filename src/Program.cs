@@ -1,4 +1,4 @@
-using Talvavan.CPT.Core;
+using Qualcomm.CPT.Core;
 using System;
 
 namespace DB_BD_Data_Parser

@@ -1,7 +1,7 @@
-using Talvavan.CPT.PostProcessing.Dump.ClockFreq;
-using Talvavan.CPT.PostProcessing.Dump.GDHS;
-using Talvavan.CPT.PostProcessing.Dump.PLL;
-using Talvavan.CPT.PostProcessing.Dump.Scores;
+using Qualcomm.CPT.PostProcessing.Dump.ClockFreq;
+using Qualcomm.CPT.PostProcessing.Dump.GDHS;
+using Qualcomm.CPT.PostProcessing.Dump.PLL;
+using Qualcomm.CPT.PostProcessing.Dump.Scores;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 
@@ -30,10 +30,10 @@ namespace DB_BD_Data_Parser
         /// Each map is stored by reference, not copied, so later changes by the caller show up
         /// here.
         /// </summary>
-        public TestCaseData(string testCaseId, Dictionary<string, PllDumpItem> pllDumpItems,
-            Dictionary<string, ClockDumpItem> clockDumpItems, Dictionary<string, GdhsDumpItem> gdhsDumpItems,
-          string pmuDumpItems, Dictionary<string, ScoresDumpItem> benchmarkScores,
-            Dictionary<string, Dictionary<string, DbBdPowerRailItem>> runToPowerRailItemsMap)
+        public TestCaseData(string testCaseId, Dictionary<string, PllDumpItem> pllDumpItems = null,
+            Dictionary<string, ClockDumpItem> clockDumpItems = null, Dictionary<string, GdhsDumpItem> gdhsDumpItems = null,
+          string pmuDumpItems = null, Dictionary<string, ScoresDumpItem> benchmarkScores = null,
+            Dictionary<string, Dictionary<string, DbBdPowerRailItem>> runToPowerRailItemsMap = null)
         {
             TestCaseId = testCaseId;
             PllDumpItems = pllDumpItems;
