@@ -2235,10 +2235,10 @@ namespace DB_BD_Data_Parser
             string pmuDumpItemPath = null;
             Dictionary<string, Dictionary<string, DbBdPowerRailItem>> runToPowerRailItemsMap = new Dictionary<string, Dictionary<string, DbBdPowerRailItem>>(StringComparer.InvariantCultureIgnoreCase);
 
-            // The dump dictionaries are passed by value, so anything GetTestCaseData parses into
-            // them is not seen here, and they stay null. Only runToPowerRailItemsMap, which is
-            // mutated in place, carries results back.
-            result = GetTestCaseData(testRunDirectory, udasDirectory, testId, pllDumpItems, clockDumpItems, gdhsDumpItems, scoresItems, runToPowerRailItemsMap, intervalsBreakDown, outputForCpdm, outputForQute);
+            // The dump dictionaries are passed by reference, so whatever GetTestCaseData parses
+            // into them comes back here, as runToPowerRailItemsMap, which is mutated in place,
+            // carries its results back.
+            result = GetTestCaseData(testRunDirectory, udasDirectory, testId, ref pllDumpItems, ref clockDumpItems, ref gdhsDumpItems, scoresItems, runToPowerRailItemsMap, intervalsBreakDown, outputForCpdm, outputForQute);
 
             if (result.HasError)
                 return result;
@@ -2300,7 +2300,7 @@ namespace DB_BD_Data_Parser
                     // Errors from one run folder are logged and skipped so that other runs still
                     // load. The PMU check happens before that skip, so a failed crash run still
                     // records its csv.
-                    result = GetTestCaseData(udasDirectory, directory, testId, pllDumpItems, clockDumpItems, gdhsDumpItems, scoresItems, runToPowerRailItemsMap, intervalsBreakDown, outputForCpdm, outputForQute);
+                    result = GetTestCaseData(udasDirectory, directory, testId, ref pllDumpItems, ref clockDumpItems, ref gdhsDumpItems, scoresItems, runToPowerRailItemsMap, intervalsBreakDown, outputForCpdm, outputForQute);
                     if (Path.GetFileName(udasDirectory).EndsWith("ForcedDeviceCrash"))
                         {
                         Log.WriteLineFormat("Checking PMU logs");
@@ -2420,7 +2420,7 @@ namespace DB_BD_Data_Parser
         /// </summary>
         /// <param name="testDirectory"></param>
         /// <returns></returns>
-        public static StatusResult GetTestCaseData(string testRunDirectory, string testCaseDirectory, string testCaseId, Dictionary<string, PllDumpItem> pllDumpItems, Dictionary<string, ClockDumpItem> clockDumpItems, Dictionary<string, GdhsDumpItem> gdhsDumpItems, Dictionary<string, ScoresDumpItem> scoreItems, Dictionary<string, Dictionary<string, DbBdPowerRailItem>> runToPowerRailItemsMap, bool intervalsBreakdown, bool outputForCpdm, bool outputForQute)
+        public static StatusResult GetTestCaseData(string testRunDirectory, string testCaseDirectory, string testCaseId, ref Dictionary<string, PllDumpItem> pllDumpItems, ref Dictionary<string, ClockDumpItem> clockDumpItems, ref Dictionary<string, GdhsDumpItem> gdhsDumpItems, Dictionary<string, ScoresDumpItem> scoreItems, Dictionary<string, Dictionary<string, DbBdPowerRailItem>> runToPowerRailItemsMap, bool intervalsBreakdown, bool outputForCpdm, bool outputForQute)
         {
             if (Path.GetFileName(testRunDirectory).ToLower() == "dumps")
             {

@@ -97,4 +97,89 @@ public class RuleTests
                 Assert.Null(dumps.Worksheet("VIDEO - Run1").Row(2).FirstCellUsed());
         }
     }
+
+    [Fact]
+    public void DumpThatDoesNotParseLeavesItsTableEmpty()
+    {
+        using (Suite suite = new Suite())
+        {
+            suite.Rail("VIDEO/Run1/UDAS", "0:VBAT", JobTests.Vbat)
+                .File("VIDEO/dumps/clock_rpm.txt", "gcc_cpu_clk,1200\ngcc_gpu_clk,fast\n")
+                .File("VIDEO/dumps/gdhs.txt", "\ngdsc_gpu,On\n\n");
+
+            suite.Run("-dir", suite.Dir);
+
+            using (XLWorkbook dumps = suite.Dumps())
+            {
+                Assert.Equal(1, dumps.Worksheet("Clocks").LastRowUsed().RowNumber());
+                Assert.Equal("ON", dumps.Text("GDHS", "B2"));
+            }
+        }
+    }
+
+    [Fact]
+    public void IntervalsIncludeTheirEndsAndMinusOneLeavesAnEndOpen()
+    {
+        using (Suite suite = new Suite())
+        {
+            suite.Rail("VIDEO/Run1/UDAS", "0:VBAT", "time_ns,Current,Voltage\n0,100,4\n1000,200,4\n2000,300,4\n");
+            suite.Workbook(System.IO.Path.Combine(suite.Dir, "VIDEO", "Run1", "video_li2.xlsx"),
+                "Intervals\nID|Enter (ns)|Exit (ns)\na_id_head|-1|1000\nb_id_tail|2000|-1\nc_id_unresolved|0|\nRun1_main|1000|2000", "Metrics\nMetric ID|Value");
+
+            suite.Run("-dir", suite.Dir);
+
+            using (XLWorkbook dumps = suite.Dumps())
+            {
+                Assert.Equal(150, dumps.Number("VIDEO - Run1_a_id_head", "B2"));
+                Assert.Equal(300, dumps.Number("VIDEO - Run1_b_id_tail", "B2"));
+                Assert.Equal(250, dumps.Number("VIDEO - Run1", "B2"));
+                Assert.DoesNotContain(dumps.Worksheets, w => w.Name.Contains("unresolved"));
+            }
+        }
+    }
+
+    [Fact]
+    public void VirtualRailsAttachToTheLastIntervalOfTheRun()
+    {
+        using (Suite suite = new Suite())
+        {
+            suite.Rail("VIDEO/Run1/UDAS", "0:VBAT", JobTests.Vbat);
+            suite.Workbook(System.IO.Path.Combine(suite.Dir, "VIDEO", "Run1", "video_li2.xlsx"),
+                "Intervals\nID|Enter (ns)|Exit (ns)\nRun1_main|0|1000\nx_id_sleep|0|0",
+                "Metrics\nMetric ID|Value\ncam_adjustment|1\ngpu_adjustments|2\ndisplay'|3\nfps|4\nbad'|n/a");
+
+            string output = suite.Run("-dir", suite.Dir, "-template", suite.Template(JobTests.RailsTemplate + "\ndisplay'", JobTests.ScoreSheet));
+
+            using (XLWorkbook book = suite.Output())
+            {
+                Assert.Equal(3, book.Number("VIDEO @sleep (1)", "C3"));
+                Assert.True(book.Worksheet("VIDEO (1)").Cell("C3").IsEmpty());
+            }
+            Assert.Contains("WARNING: Missing data for power rail with ID='display'' for Sheet 'VIDEO (1)' at Row '3'", output);
+            Assert.Contains("WARNING: Missing row for virtual rail with ID='cam_adjustment' for Sheet 'VIDEO @sleep (1)'", output);
+            Assert.Contains("WARNING: Missing row for virtual rail with ID='gpu_adjustments' for Sheet 'VIDEO @sleep (1)'", output);
+            Assert.DoesNotContain("ID='fps'", output);
+            Assert.DoesNotContain("ID='bad''", output);
+        }
+    }
+
+    [Fact]
+    public void QuteMetricsMatchByNameAndIterationAndWholeNumbersCast()
+    {
+        using (Suite suite = new Suite())
+        {
+            suite.Rail("VIDEO/Run1/UDAS", "0:VBAT", JobTests.Vbat).Rail("VIDEO/Run2/UDAS", "0:VBAT", "time_ns,Current,Voltage\n0,5,4\n")
+                .File("metrics.json", "{\"TestCases\": [{\"Name\": \"VIDEO\", \"Iteration\": 2, \"State\": \"Sleep\", \"Metrics\": {\"Frame Rate\": 30}}," +
+                    "{\"Name\": \"OTHER\", \"Iteration\": 1, \"State\": \"Awake\", \"Metrics\": {\"Frame Rate\": 15}}]}");
+
+            suite.Run("-dir", suite.Dir, "-qute", "-template", suite.Template(JobTests.QuteSheet, JobTests.ScoreSheet));
+
+            using (XLWorkbook output = suite.Output())
+            {
+                IXLWorksheet sheet = output.Worksheet("QUTE Dashboard");
+                string[] rows = new[] { 18, 19 }.Select(r => string.Join("|", sheet.Row(r).Cells(1, 9).Select(c => c.Value.ToString()))).OrderBy(r => r).ToArray();
+                Assert.Equal(new[] { "VIDEO|1||200|||||", "VIDEO|2|Sleep|5|5|||30|" }, rows);
+            }
+        }
+    }
 }
