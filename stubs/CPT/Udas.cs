@@ -102,7 +102,8 @@ namespace Qualcomm.CPT.PostProcessing.Data.Logs.UDAS
         }
 
         /// <summary>
-        /// Current, voltage and power (current x voltage per sample, mW) over each interval.
+        /// Current, voltage and power over each interval. Power is current x voltage per sample (mW),
+        /// as perSamplePower asks; the stand-in computes it no other way.
         /// </summary>
         public StatusResult ParsePowerWaveformIntervalsAggregateStats(Interval[] intervals, out IntervalAggregateNumberDataResult[] currentResults,
             out IntervalAggregateNumberDataResult[] voltageResults, out IntervalAggregateNumberDataResult[] powerResults, bool perSamplePower)
