@@ -179,8 +179,7 @@ public class JobTests
         using (Suite suite = new Suite())
         {
             suite.Rail("VIDEO/Run1/UDAS", "0:VBAT", "time_ns,Current,Voltage\n0,100,4\n1000,200,4\n2000,300,4\n");
-            suite.Workbook(System.IO.Path.Combine(suite.Dir, "VIDEO", "Run1", "video_li2.xlsx"),
-                "Intervals\nID|Enter (ns)|Exit (ns)\nx_id_sleep|0|0\nRun1_main|1000|2000", "Metrics\nMetric ID|Value\ncam'|3.25");
+            suite.UseCase("VIDEO/Run1", "Intervals\nID|Enter (ns)|Exit (ns)\nx_id_sleep|0|0\nRun1_main|1000|2000", "Metrics\nMetric ID|Value\ncam'|3.25");
 
             suite.Run("-dir", suite.Dir, "-template", suite.Template(RailsTemplate + "\ncam'", ScoreSheet));
 
@@ -205,8 +204,7 @@ public class JobTests
         {
             suite.Rail("VIDEO/Run1/UDAS/UDAS_main", "0:VBAT", "time_ns,Current,Voltage\n0,100,4\n1000,200,4\n")
                 .Rail("VIDEO/Run1/UDAS/boot", "0:VBAT", "time_ns,Current,Voltage\n0,7,4\n5000,9,4\n");
-            suite.Workbook(System.IO.Path.Combine(suite.Dir, "VIDEO", "Run1", "video_li2.xlsx"),
-                "Intervals\nID|Enter (ns)|Exit (ns)\nRun1_main|1000|1000\nboot|0|1", "Metrics\nMetric ID|Value");
+            suite.UseCase("VIDEO/Run1", "Intervals\nID|Enter (ns)|Exit (ns)\nRun1_main|1000|1000\nboot|0|1", "Metrics\nMetric ID|Value");
 
             suite.Run("-dir", suite.Dir, "-intervalsbreakdown");
 
@@ -224,8 +222,7 @@ public class JobTests
         using (Suite suite = new Suite())
         {
             suite.Rail("VIDEO/Run1/UDAS", "0:VBAT", Vbat);
-            suite.Workbook(System.IO.Path.Combine(suite.Dir, "VIDEO", "Run1", "video_li2.xlsx"),
-                "Intervals\nID|Enter (ns)|Exit (ns)\nRun1_main|0|1000", "Metrics\nMetric ID|Value");
+            suite.UseCase("VIDEO/Run1", "Intervals\nID|Enter (ns)|Exit (ns)\nRun1_main|0|1000", "Metrics\nMetric ID|Value");
 
             suite.Run("-dir", suite.Dir, "-cpdm");
 
@@ -246,8 +243,7 @@ public class JobTests
             suite.Rail("VIDEO/Run1/UDAS", "0:VBAT", Vbat)
                 .File("suite_metrics.json", "{\"PlatformClass\": \"Phone\", \"EngineeringExperiment\": true, \"Voltage\": 3.8, \"PowerUnits\": \"mA\"," +
                     "\"TestCases\": [{\"Name\": \"VIDEO\", \"Iteration\": 1, \"State\": \"Awake\", \"Metrics\": {\"Frame Rate\": 29.97, \"Notes\": \"ok\"}}]}");
-            suite.Workbook(System.IO.Path.Combine(suite.Dir, "VIDEO", "Run1", "video_li2.xlsx"),
-                "Intervals\nID|Enter (ns)|Exit (ns)\nRun1_main|-1|-1", "Metrics\nMetric ID|Value\ntotal_adjustment|12.5");
+            suite.UseCase("VIDEO/Run1", "Intervals\nID|Enter (ns)|Exit (ns)\nRun1_main|-1|-1", "Metrics\nMetric ID|Value\ntotal_adjustment|12.5");
 
             suite.Run("-dir", suite.Dir, "-qute", "-template", suite.Template(QuteSheet, ScoreSheet));
 

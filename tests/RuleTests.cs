@@ -123,8 +123,7 @@ public class RuleTests
         using (Suite suite = new Suite())
         {
             suite.Rail("VIDEO/Run1/UDAS", "0:VBAT", "time_ns,Current,Voltage\n0,100,4\n1000,200,4\n2000,300,4\n");
-            suite.Workbook(System.IO.Path.Combine(suite.Dir, "VIDEO", "Run1", "video_li2.xlsx"),
-                "Intervals\nID|Enter (ns)|Exit (ns)\na_id_head|-1|1000\nb_id_tail|2000|-1\nc_id_unresolved|0|\nRun1_main|1000|2000", "Metrics\nMetric ID|Value");
+            suite.UseCase("VIDEO/Run1", "Intervals\nID|Enter (ns)|Exit (ns)\na_id_head|-1|1000\nb_id_tail|2000|-1\nc_id_unresolved|0|\nRun1_main|1000|2000", "Metrics\nMetric ID|Value");
 
             suite.Run("-dir", suite.Dir);
 
@@ -144,8 +143,7 @@ public class RuleTests
         using (Suite suite = new Suite())
         {
             suite.Rail("VIDEO/Run1/UDAS", "0:VBAT", JobTests.Vbat);
-            suite.Workbook(System.IO.Path.Combine(suite.Dir, "VIDEO", "Run1", "video_li2.xlsx"),
-                "Intervals\nID|Enter (ns)|Exit (ns)\nRun1_main|0|1000\nx_id_sleep|0|0",
+            suite.UseCase("VIDEO/Run1", "Intervals\nID|Enter (ns)|Exit (ns)\nRun1_main|0|1000\nx_id_sleep|0|0",
                 "Metrics\nMetric ID|Value\ncam_adjustment|1\ngpu_adjustments|2\ndisplay'|3\nfps|4\nbad'|n/a");
 
             string output = suite.Run("-dir", suite.Dir, "-template", suite.Template(JobTests.RailsTemplate + "\ndisplay'", JobTests.ScoreSheet));

@@ -76,6 +76,12 @@ sealed class Suite : IDisposable
         return path;
     }
 
+    /// <summary>Saves the use case of the run folder under SUITE: its Intervals and Metrics sheets.</summary>
+    public string UseCase(string run, string intervals, string metrics)
+    {
+        return Workbook(System.IO.Path.Combine(Dir, run, "video_li2.xlsx"), intervals, metrics);
+    }
+
     /// <summary>Saves the template that "-template" is given.</summary>
     public string Template(params string[] sheets)
     {
