@@ -992,6 +992,7 @@ namespace DB_BD_Data_Parser
            
             Microsoft.Office.Interop.Excel.Application excelApp = null;
             Workbook excelWorkbook = null;
+            FileStream fileStream = null;
 
             try
             {
@@ -1024,7 +1025,7 @@ namespace DB_BD_Data_Parser
                 {
                     // FileShare.ReadWrite lets the template be read even while it is open in
                     // Excel.
-                    var fileStream = new FileStream(templateFilePath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
+                    fileStream = new FileStream(templateFilePath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
                     templateSpreadSheetLightDoc = new SLDocument(fileStream);
                 }
                 sheetNames = templateSpreadSheetLightDoc.GetSheetNames();
@@ -1104,6 +1105,9 @@ namespace DB_BD_Data_Parser
                 {
                     if (Marshal.IsComObject(excelWorkbook)) Marshal.ReleaseComObject(excelWorkbook);
                 }
+
+                if (fileStream != null)
+                    fileStream.Dispose();
 
             }
             return StatusResult.Success;
@@ -1401,7 +1405,7 @@ namespace DB_BD_Data_Parser
                     }
                 }
                 //populate the column headers
-                spreadsheet = new SpreadSheet(testCaseDatas.Count + 1, allPowerRailNamesToColumn.Count);
+                spreadsheet = new SpreadSheet(testCaseDatas.Values.Sum(t => t.RunToPowerRailItemsMap == null ? 0 : t.RunToPowerRailItemsMap.Count) + 1, allPowerRailNamesToColumn.Count);
 
                 string powerRailNames = "";
                 foreach (string powerRailName in allPowerRailNamesToColumn.Keys)
@@ -1461,8 +1465,8 @@ namespace DB_BD_Data_Parser
                                     
                                 }
                             }
+                            rowCounter++;
                         }
-                        rowCounter++;
                     }
                 }
 
@@ -1759,7 +1763,7 @@ namespace DB_BD_Data_Parser
                     }
                     
 
-                    if (testSuiteDatas.TestCases == null)
+                    if (testSuiteDatas == null || testSuiteDatas.TestCases == null)
                     {
                         row = row + 1;
                         continue;
@@ -1906,6 +1910,8 @@ namespace DB_BD_Data_Parser
             }
 
             //ok, lets add the data
+            if (testSuiteDatas == null)
+                return StatusResult.Success;
             if (testSuiteDatas.PlatformClass != null)
                 doc.SetCellValue((scPlatformClassRow + 1), (column + 1), (string)testSuiteDatas.PlatformClass);
             if (testSuiteDatas.SerialNumber != null)
@@ -2546,11 +2552,13 @@ namespace DB_BD_Data_Parser
         public static StatusResult GetTestSuiteMetrics(string testSuiteDirectory, out JsonMetricData metricData)
         {
             metricData = null;
+            if (!Directory.Exists(testSuiteDirectory))
+                return StatusResult.ErrorFormat("Test Suite Directory does not exist at path '{0}'", testSuiteDirectory);
             // find possible test suite configruation file name path
             string configFilePath = null;
 
             // Only a single top-level *metrics.json is used. None, or several, leave metricData
-            // null, and a later QUTE dashboard write dereferences it.
+            // null, and the QUTE dashboard then gets its run rows without station data or metrics.
             string[] potentialMetricFile = Directory.GetFiles(testSuiteDirectory, "*.json", SearchOption.TopDirectoryOnly).Where(f => f.EndsWith("metrics.json")).ToArray();
             if (potentialMetricFile.Length == 1 && File.Exists(potentialMetricFile[0]))
                 configFilePath = potentialMetricFile[0];

@@ -33,8 +33,7 @@ namespace DB_BD_Data_Parser
 
 
         /// <summary>
-        /// The breakdown examples put the flag inside the template's closing quote, so they should
-        /// be copied with care.
+        /// Prints an example command line for each way of running.
         /// </summary>
         private static void PrintUsage()
         {
@@ -43,9 +42,9 @@ namespace DB_BD_Data_Parser
             Log.WriteLine("For SINGLE USECASE: ", null);
             Log.WriteLine("\"DB BD Data Parser.exe\" -dir \"[TEST_SUITE_DIRECTORY_PATH]\" -template \"[EXCEL_TEMPLATE_FILE_PATH]\" -tcpath \"[TEST_CASE_RUN_PATH]\" ", null);
             Log.WriteLine("For report structures with Interval Breakdowns: ", null);
-            Log.WriteLine("\"DB BD Data Parser.exe\" -dir \"[TEST_SUITE_DIRECTORY_PATH]\" -template \"[EXCEL_TEMPLATE_FILE_PATH] -intervalsbreakdown\"", null);
+            Log.WriteLine("\"DB BD Data Parser.exe\" -dir \"[TEST_SUITE_DIRECTORY_PATH]\" -template \"[EXCEL_TEMPLATE_FILE_PATH]\" -intervalsbreakdown", null);
             Log.WriteLine("For Manual Breakdowns: ", null);
-            Log.WriteLine("\"DB BD Data Parser.exe\" -dir \"[TEST_SUITE_DIRECTORY_PATH]\" -template \"[EXCEL_TEMPLATE_FILE_PATH] -manual\"", null);
+            Log.WriteLine("\"DB BD Data Parser.exe\" -dir \"[TEST_SUITE_DIRECTORY_PATH]\" -template \"[EXCEL_TEMPLATE_FILE_PATH]\" -manual", null);
         }
     }
 }

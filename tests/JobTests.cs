@@ -42,6 +42,8 @@ public class JobTests
             using (XLWorkbook dumps = suite.Dumps())
             {
                 Assert.Equal(new[] { "Summary", "Clocks", "GDHS", "PLL", "VIDEO - Run1", "VIDEO - Run2" }, dumps.Worksheets.Select(w => w.Name));
+                // One Summary row per run.
+                Assert.Equal(new[] { "Run1:200", "Run2:200" }, new[] { 2, 3 }.Select(r => dumps.Text("Summary", "A" + r) + ":" + dumps.Text("Summary", "B" + r)).OrderBy(t => t));
                 Assert.Equal("0:VBAT", dumps.Text("VIDEO - Run1", "A2"));
                 Assert.Equal(200, dumps.Number("VIDEO - Run1", "B2"));
                 Assert.Equal(4, dumps.Number("VIDEO - Run1", "C2"));
@@ -253,6 +255,16 @@ public class JobTests
                 Assert.Equal(new[] { "Phone", "TRUE", "", "3.8", "mA" }, new[] { 1, 5, 6, 11, 16 }.Select(r => sheet.Cell(r, 2).Value.ToString()));
                 Assert.Equal(new[] { "VIDEO", "1", "Awake", "200", "", "12.5", "200", "30", "ok" }, sheet.Row(18).Cells(1, 9).Select(c => c.Value.ToString()));
             }
+        }
+        // Without a metrics.json the run rows are still written and the template saved.
+        using (Suite suite = new Suite())
+        {
+            suite.Rail("VIDEO/Run1/UDAS", "0:VBAT", Vbat);
+
+            suite.Run("-dir", suite.Dir, "-qute", "-template", suite.Template(QuteSheet, ScoreSheet));
+
+            using (XLWorkbook output = suite.Output())
+                Assert.Equal(new[] { "", "VIDEO", "1", "200" }, new[] { "B1", "A18", "B18", "D18" }.Select(c => output.Text("QUTE Dashboard", c)));
         }
     }
 
