@@ -350,10 +350,11 @@ namespace DB_BD_Data_Parser
                 
                     var scoreitem = scoresItemsMap[runid];
 
-                    // TestNameAndScore is indexed directly, so a template row naming a test
-                    // missing from a run's scores throws. SLDocument rows and columns are 1-based,
-                    // while the parsed cell grid is 0-based, hence the +1.
-                    doc.SetCellValue((row + 1), (setColumn + 1), scoreitem.TestNameAndScore[testCase]);
+                    // A template row naming a test missing from a run's scores leaves that cell
+                    // empty. SLDocument rows and columns are 1-based, while the parsed cell grid
+                    // is 0-based, hence the +1.
+                    if (scoreitem.TestNameAndScore.ContainsKey(testCase))
+                        doc.SetCellValue((row + 1), (setColumn + 1), scoreitem.TestNameAndScore[testCase]);
                 }
 
             }

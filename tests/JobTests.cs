@@ -123,16 +123,19 @@ public class JobTests
     {
         using (Suite suite = new Suite())
         {
-            suite.File("Results/Run1.csv", "Browser,1520\nGraphics,88.5\n").File("Results/Run3.csv", "Browser,1500\nGraphics,87\n")
+            suite.File("Results/Run1.csv", "Browser,1520\nGraphics,88.5\nVideo,30\n").File("Results/Run3.csv", "Browser,1500\nGraphics,87\n")
                 .File("Results/Run5.csv", "Browser,1490\nGraphics,86\n");
 
-            suite.Run("-dir", suite.Dir, "-template", suite.Template("Score\nRaw Results|Run1|Run2|Run3||Run5\nGraphics\nBrowser"));
+            suite.Run("-dir", suite.Dir, "-template", suite.Template("Score\nRaw Results|Run1|Run2|Run3||Run5\nGraphics\nBrowser\nVideo"));
 
             using (XLWorkbook output = suite.Output())
             {
                 Assert.Equal(new double[] { 88.5, 87, 86 }, new[] { "B2", "D2", "F2" }.Select(c => output.Number("Score", c)));
                 Assert.Equal(new double[] { 1520, 1500, 1490 }, new[] { "B3", "D3", "F3" }.Select(c => output.Number("Score", c)));
                 Assert.True(output.Worksheet("Score").Cell("C2").IsEmpty());
+                // A test missing from a run's scores leaves its cell empty.
+                Assert.Equal(30, output.Number("Score", "B4"));
+                Assert.True(output.Worksheet("Score").Cell("D4").IsEmpty());
             }
         }
     }
