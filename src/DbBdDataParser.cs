@@ -1606,8 +1606,8 @@ namespace DB_BD_Data_Parser
             int sc_adjustment = -1;
             int sc_exception = -1;
             int sc_reason = -1;
-            int sc_awmle = -1;
-            int sc_awmla = -1;
+            int sc_awake_ms = -1;
+            int sc_awake_ma = -1;
             int sc_tx_lower = -1;
             int sc_tx_upper = -1;
             int sc_tx_step = -1;
@@ -1630,8 +1630,8 @@ namespace DB_BD_Data_Parser
                 sc_adjustment = -1;
                 sc_exception = -1;
                 sc_reason = -1;
-                sc_awmle = -1;
-                sc_awmla = -1;
+                sc_awake_ms = -1;
+                sc_awake_ma = -1;
                 sc_tx_lower = -1;
                 sc_tx_upper = -1;
                 sc_tx_step = -1;
@@ -1661,9 +1661,9 @@ namespace DB_BD_Data_Parser
                     else if (spreadsheet.Cells[row, column].Value.ToLower().Trim() == "exception reason")
                         sc_reason = column;
                     else if (spreadsheet.Cells[row, column].Value.ToLower().Trim() == "awake ms")
-                        sc_awmle = column;
+                        sc_awake_ms = column;
                     else if (spreadsheet.Cells[row, column].Value.ToLower().Trim() == "awake ma")
-                        sc_awmla = column;
+                        sc_awake_ma = column;
                     else if (spreadsheet.Cells[row, column].Value.ToLower().Trim() == "tx level lower bound dbm")
                         sc_tx_lower = column;
                     else if (spreadsheet.Cells[row, column].Value.ToLower().Trim() == "tx level upper bound dbm")
@@ -1689,7 +1689,7 @@ namespace DB_BD_Data_Parser
                 // Only the id, iteration, state, measured, sleep, awake mA and adjustment headers
                 // are required. An optional column left at -1 would become column 0 in
                 // SetCellValue if its metric appears.
-                if ((sc_id >= 0) && (sc_iteration >= 0) && (sc_state >= 0) && (sc_measured >= 0) && (sc_sleep >= 0) && (sc_awmla >= 0) && (sc_adjustment >= 0))
+                if ((sc_id >= 0) && (sc_iteration >= 0) && (sc_state >= 0) && (sc_measured >= 0) && (sc_sleep >= 0) && (sc_awake_ma >= 0) && (sc_adjustment >= 0))
                 {
                     headerRow = row;
                     break;
@@ -1738,12 +1738,12 @@ namespace DB_BD_Data_Parser
                 
 
                     //Find the power rail values can match up testcase|iteration
-                    string station_run_metric_key = run + "_VirtualMetrics";
+                    string virtualMetricKey = run + "_VirtualMetrics";
                     Dictionary<string, DbBdPowerRailItem> powerRailValues = testCaseData.RunToPowerRailItemsMap[run];
 
                     Dictionary<string, DbBdPowerRailItem> virtualPowerRailValues = null;
-                    if (testCaseData.RunToPowerRailItemsMap.ContainsKey(station_run_metric_key))
-                        virtualPowerRailValues = testCaseData.RunToPowerRailItemsMap[station_run_metric_key];
+                    if (testCaseData.RunToPowerRailItemsMap.ContainsKey(virtualMetricKey))
+                        virtualPowerRailValues = testCaseData.RunToPowerRailItemsMap[virtualMetricKey];
 
                     doc.SetCellValue((row + 1), (sc_id + 1), testCaseName);
                     doc.SetCellValue((row + 1), (sc_iteration + 1), taskIteration);
@@ -1819,7 +1819,7 @@ namespace DB_BD_Data_Parser
                     {
                         doc.SetCellValue((row + 1), (sc_state + 1), state);
                         if (state.ToLower().Equals("awake"))
-                            doc.SetCellValue((row + 1), (sc_awmla + 1), powerRailValues["0"].AvgI);
+                            doc.SetCellValue((row + 1), (sc_awake_ma + 1), powerRailValues["0"].AvgI);
                         if (state.ToLower().Equals("sleep"))
                             doc.SetCellValue((row + 1), (sc_sleep + 1), powerRailValues["0"].AvgI);
                     }
@@ -2070,12 +2070,12 @@ namespace DB_BD_Data_Parser
             foreach (var kvp in virtual_rail_requests)
             {
                 // convert metric value to double
-                double k;
-                if ( !double.TryParse(kvp.Value.ActualValueString, out k) )
+                double metricValue;
+                if ( !double.TryParse(kvp.Value.ActualValueString, out metricValue) )
                     continue;
 
                 var item = new DbBdPowerRailItem(kvp.Value.MetricId);
-                item.AvgI = k;
+                item.AvgI = metricValue;
 
                 // Virtual rail values attach to the most recently added run key, which relies on
                 // Dictionary enumeration keeping insertion order when nothing has been removed. A
@@ -2231,9 +2231,9 @@ namespace DB_BD_Data_Parser
 
             // The test id is taken from the parent folder of the run path. A path without a
             // directory separator makes LastIndexOf return -1 and Substring throw.
-            string udasDirectory = testRunDirectory.Substring(0,testRunDirectory.LastIndexOf(Path.DirectorySeparatorChar));
+            string testCaseDirectory = testRunDirectory.Substring(0,testRunDirectory.LastIndexOf(Path.DirectorySeparatorChar));
 
-            string testId = Path.GetFileName(udasDirectory);
+            string testId = Path.GetFileName(testCaseDirectory);
 
             Dictionary<string, PllDumpItem> pllDumpItems = null;
             Dictionary<string, ClockDumpItem> clockDumpItems = null;
@@ -2245,18 +2245,18 @@ namespace DB_BD_Data_Parser
             // The dump dictionaries are passed by reference, so whatever GetTestCaseData parses
             // into them comes back here, as runToPowerRailItemsMap, which is mutated in place,
             // carries its results back.
-            result = GetTestCaseData(testRunDirectory, udasDirectory, testId, ref pllDumpItems, ref clockDumpItems, ref gdhsDumpItems, scoresItems, runToPowerRailItemsMap, intervalsBreakDown, outputForCpdm, outputForQute);
+            result = GetTestCaseData(testRunDirectory, testCaseDirectory, testId, ref pllDumpItems, ref clockDumpItems, ref gdhsDumpItems, scoresItems, runToPowerRailItemsMap, intervalsBreakDown, outputForCpdm, outputForQute);
 
             if (result.HasError)
                 return result;
 
 
-            if (Path.GetFileName(udasDirectory).ToLower() == "results")
+            if (Path.GetFileName(testCaseDirectory).ToLower() == "results")
             {
                 Log.WriteLineFormat("Parsing Scores");
 
                 result = ScoresDumpParser.GetScores
-                        (udasDirectory, out scoresItems);
+                        (testCaseDirectory, out scoresItems);
 
                 if (result.HasError)
                     Log.Error.WriteLine(result.ErrorMessage);
@@ -2302,16 +2302,16 @@ namespace DB_BD_Data_Parser
                 string pmuDumpItemPath = null;
                 Dictionary<string, Dictionary<string, DbBdPowerRailItem>> runToPowerRailItemsMap = new Dictionary<string, Dictionary<string, DbBdPowerRailItem>>(StringComparer.InvariantCultureIgnoreCase);
 
-                foreach (string udasDirectory in Directory.GetDirectories(directory))
+                foreach (string testRunDirectory in Directory.GetDirectories(directory))
                 {
                     // Errors from one run folder are logged and skipped so that other runs still
                     // load. The PMU check happens before that skip, so a failed crash run still
                     // records its csv.
-                    result = GetTestCaseData(udasDirectory, directory, testId, ref pllDumpItems, ref clockDumpItems, ref gdhsDumpItems, scoresItems, runToPowerRailItemsMap, intervalsBreakDown, outputForCpdm, outputForQute);
-                    if (Path.GetFileName(udasDirectory).EndsWith("ForcedDeviceCrash"))
+                    result = GetTestCaseData(testRunDirectory, directory, testId, ref pllDumpItems, ref clockDumpItems, ref gdhsDumpItems, scoresItems, runToPowerRailItemsMap, intervalsBreakDown, outputForCpdm, outputForQute);
+                    if (Path.GetFileName(testRunDirectory).EndsWith("ForcedDeviceCrash"))
                         {
                         Log.WriteLineFormat("Checking PMU logs");
-                        string pmuPath = Path.Combine(udasDirectory, "mpssperf_circular_buffer_dump.csv");
+                        string pmuPath = Path.Combine(testRunDirectory, "mpssperf_circular_buffer_dump.csv");
                         if (File.Exists(pmuPath))
                             {
                             pmuDumpItemPath = pmuPath;
@@ -2378,12 +2378,12 @@ namespace DB_BD_Data_Parser
             {
                 // for naming multiple csvs in testsuite
                 caseNumbers++;
-                string tesultID = "TestData_" + caseNumbers;
+                string testCaseId = "TestData_" + caseNumbers;
 
                 // rename directory name in Excel
                 string testFolderName = "";
 
-                Log.WriteLine("Find UDAS folder '" + testDirectory + "', Named '" + tesultID + "' at Excel sheets");
+                Log.WriteLine("Find UDAS folder '" + testDirectory + "', Named '" + testCaseId + "' at Excel sheets");
 
                 // rename search path name in the file name
                 if ( testDirectory != options.TestSuiteDirectory )
@@ -2400,7 +2400,7 @@ namespace DB_BD_Data_Parser
                     return StatusResult.ErrorFormat("Error in get test case data at path '{0}'", testDirectory);
                 }
 
-                TestCaseData testCaseData = new TestCaseData(testCaseId: tesultID, runToPowerRailItemsMap: runToPowerRailItemsMap);
+                TestCaseData testCaseData = new TestCaseData(testCaseId: testCaseId, runToPowerRailItemsMap: runToPowerRailItemsMap);
 
                 testCaseDatas[testCaseData.TestCaseId] = testCaseData;
                 Log.NewLine();
