@@ -2,8 +2,11 @@ using Microsoft.Office.Interop.Excel;
 using Qualcomm.CPT.Core;
 using Qualcomm.CPT.PostProcessing.Data.Engine;
 using Qualcomm.CPT.PostProcessing.Data.Engine.Requests.Metrics.UDAS;
+using Qualcomm.CPT.PostProcessing.Data.Engine.Results;
+using Qualcomm.CPT.PostProcessing.Data.Logs.UDAS;
 using Qualcomm.CPT.PostProcessing.Data.Logs.UDAS.Parsing;
 using Qualcomm.CPT.PostProcessing.Data.Time;
+using Qualcomm.CPT.PostProcessing.Data.Waveforms;
 using Qualcomm.CPT.PostProcessing.Dump.ClockFreq;
 using Qualcomm.CPT.PostProcessing.Dump.GDHS;
 using Qualcomm.CPT.PostProcessing.Dump.Metrics;
@@ -1700,7 +1703,7 @@ namespace DB_BD_Data_Parser
             {
                 return StatusResult.Error("Error populating QUTE Dashboard Template.  Unable to find Header Row");
             }
-            while (row < spreadsheet.Cells.GetLength(0))  row++;
+            row = spreadsheet.Cells.GetLength(0);
 
             Log.WriteLine("Populating QUTE Dashboard Template");
             // populating station metrics
@@ -1914,25 +1917,25 @@ namespace DB_BD_Data_Parser
             if (testSuiteDatas == null)
                 return StatusResult.Success;
             if (testSuiteDatas.PlatformClass != null)
-                doc.SetCellValue((scPlatformClassRow + 1), (column + 1), (string)testSuiteDatas.PlatformClass);
+                doc.SetCellValue((scPlatformClassRow + 1), (column + 1), testSuiteDatas.PlatformClass);
             if (testSuiteDatas.SerialNumber != null)
-                doc.SetCellValue((scSerialNumberRow + 1), (column + 1), (string)testSuiteDatas.SerialNumber);
+                doc.SetCellValue((scSerialNumberRow + 1), (column + 1), testSuiteDatas.SerialNumber);
             if (testSuiteDatas.ECID != null)
-                doc.SetCellValue((scEcidRow + 1), (column + 1), (string)testSuiteDatas.ECID);
+                doc.SetCellValue((scEcidRow + 1), (column + 1), testSuiteDatas.ECID);
             if (testSuiteDatas.PlannedConfig != null)
-                doc.SetCellValue((scPlannedConfigRow + 1), (column + 1), (string)testSuiteDatas.PlannedConfig);
+                doc.SetCellValue((scPlannedConfigRow + 1), (column + 1), testSuiteDatas.PlannedConfig);
             if (testSuiteDatas.EngineeringExperiment != null)
                 doc.SetCellValue((scEngineeringExperimentRow + 1), (column + 1), (bool)testSuiteDatas.EngineeringExperiment);
             if (testSuiteDatas.Brand != null)
-                doc.SetCellValue((scBrandRow + 1), (column + 1), (string)testSuiteDatas.Brand);
+                doc.SetCellValue((scBrandRow + 1), (column + 1), testSuiteDatas.Brand);
             if (testSuiteDatas.Model != null)
-                doc.SetCellValue((scModelRow + 1), (column + 1), (string)testSuiteDatas.Model);
+                doc.SetCellValue((scModelRow + 1), (column + 1), testSuiteDatas.Model);
             if (testSuiteDatas.SoftwareID != null)
-                doc.SetCellValue((scSoftwareIdRow + 1), (column + 1), (string)testSuiteDatas.SoftwareID);
+                doc.SetCellValue((scSoftwareIdRow + 1), (column + 1), testSuiteDatas.SoftwareID);
             if (testSuiteDatas.SoftwareProduct != null)
-                doc.SetCellValue((scSoftwareProductRow + 1), (column + 1), (string)testSuiteDatas.SoftwareProduct);
+                doc.SetCellValue((scSoftwareProductRow + 1), (column + 1), testSuiteDatas.SoftwareProduct);
             if (testSuiteDatas.SessionNote != null)
-                doc.SetCellValue((scSessionNoteRow + 1), (column + 1), (string)testSuiteDatas.SessionNote);
+                doc.SetCellValue((scSessionNoteRow + 1), (column + 1), testSuiteDatas.SessionNote);
             if (testSuiteDatas.Voltage != null)
                 doc.SetCellValue((scVoltageRow + 1), (column + 1), (double)testSuiteDatas.Voltage);
             if (testSuiteDatas.AmbientTemp != null)
@@ -1940,11 +1943,11 @@ namespace DB_BD_Data_Parser
             if ( testSuiteDatas.TesterSamplingRate != null )
                 doc.SetCellValue((scSamplingRateRow + 1), (column + 1), (double)testSuiteDatas.TesterSamplingRate);
             if ( testSuiteDatas.Author != null )
-                doc.SetCellValue((scAuthorRow + 1), (column + 1), (string)testSuiteDatas.Author);
+                doc.SetCellValue((scAuthorRow + 1), (column + 1), testSuiteDatas.Author);
             if ( testSuiteDatas.Date != null )
-                doc.SetCellValue((scEvalDateRow + 1), (column + 1), (string)testSuiteDatas.Date);
+                doc.SetCellValue((scEvalDateRow + 1), (column + 1), testSuiteDatas.Date);
             if ( testSuiteDatas.PowerUnits != null )
-                doc.SetCellValue((scPowerUnitsRow + 1), (column + 1), (string)testSuiteDatas.PowerUnits);
+                doc.SetCellValue((scPowerUnitsRow + 1), (column + 1), testSuiteDatas.PowerUnits);
 
             return StatusResult.Success;
         }
@@ -2116,7 +2119,7 @@ namespace DB_BD_Data_Parser
 
             //load the UDAS log from the directory
             UdasLogParser logParser = new UdasLogParser();
-            Qualcomm.CPT.PostProcessing.Data.Logs.UDAS.UdasLog udasLog;
+            UdasLog udasLog;
 
             StatusResult result = logParser.ParseUdasLogFromDirectory(udasDirectory, out udasLog);
 
@@ -2129,12 +2132,12 @@ namespace DB_BD_Data_Parser
                 //create an item for this power rail
                 DbBdPowerRailItem item = new DbBdPowerRailItem(channel.Key);
 
-                Qualcomm.CPT.PostProcessing.Data.Engine.Results.IntervalAggregateNumberDataResult[] iaItems, vaItems, paItems, singleItems;
+                IntervalAggregateNumberDataResult[] iaItems, vaItems, paItems, singleItems;
 
-                HashSet<Qualcomm.CPT.PostProcessing.Data.Waveforms.WaveformType> processedWaveformTypes = new HashSet<Qualcomm.CPT.PostProcessing.Data.Waveforms.WaveformType>();
+                HashSet<WaveformType> processedWaveformTypes = new HashSet<WaveformType>();
 
                 //first try getting all the stats as derived stats, this will be the most accurate
-                if (channel.IncludedWaveformTypes.Contains(Qualcomm.CPT.PostProcessing.Data.Waveforms.WaveformType.Derived))
+                if (channel.IncludedWaveformTypes.Contains(WaveformType.Derived))
                 {
                     result = channel.ParsePowerWaveformIntervalsAggregateStats(new Interval[]{interval}, out iaItems, out vaItems, out paItems, true);
 
@@ -2146,9 +2149,9 @@ namespace DB_BD_Data_Parser
                         continue;
                     }
 
-                    processedWaveformTypes.Add(Qualcomm.CPT.PostProcessing.Data.Waveforms.WaveformType.Derived);
-                    processedWaveformTypes.Add(Qualcomm.CPT.PostProcessing.Data.Waveforms.WaveformType.Current);
-                    processedWaveformTypes.Add(Qualcomm.CPT.PostProcessing.Data.Waveforms.WaveformType.Voltage);
+                    processedWaveformTypes.Add(WaveformType.Derived);
+                    processedWaveformTypes.Add(WaveformType.Current);
+                    processedWaveformTypes.Add(WaveformType.Voltage);
 
                     item.MinI = iaItems[0].Data.Min;
                     item.MaxI = iaItems[0].Data.Max;
@@ -2181,21 +2184,21 @@ namespace DB_BD_Data_Parser
                         continue;
                     }
 
-                    if (wType == Qualcomm.CPT.PostProcessing.Data.Waveforms.WaveformType.Current)
+                    if (wType == WaveformType.Current)
                     {
                         item.MinI = singleItems[0].Data.Min;
                         item.MaxI = singleItems[0].Data.Max;
                         item.AvgI = singleItems[0].Data.Avg;
                         item.StdDevI = singleItems[0].Data.StdDev;
                     }
-                    else if (wType == Qualcomm.CPT.PostProcessing.Data.Waveforms.WaveformType.Voltage)
+                    else if (wType == WaveformType.Voltage)
                     {
                         item.MinV = singleItems[0].Data.Min;
                         item.MaxV = singleItems[0].Data.Max;
                         item.AvgV = singleItems[0].Data.Avg;
                         item.StdDevV = singleItems[0].Data.StdDev;
                     }
-                    else if (wType == Qualcomm.CPT.PostProcessing.Data.Waveforms.WaveformType.IdealCurrent)
+                    else if (wType == WaveformType.IdealCurrent)
                     {
                         item.MinDmm = singleItems[0].Data.Min;
                         item.MaxDmm = singleItems[0].Data.Max;
