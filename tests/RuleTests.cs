@@ -2,7 +2,7 @@ using ClosedXML.Excel;
 using System.Linq;
 using Xunit;
 
-/// <summary>The rules that the jobs rest on, through the program's entry point.</summary>
+/// <summary>The rules that the command line's runs rest on, through the program's entry point.</summary>
 public class RuleTests
 {
     [Fact]
@@ -39,7 +39,7 @@ public class RuleTests
                 .Rail("VIDEO/Run1/UDAS", "5:NEAR", "time_ns,Current,Voltage\n0,-0.3,1.8\n")
                 .Rail("VIDEO/Run1/UDAS", "6:NEG", "time_ns,Current,Voltage\n0,-2,1\n")
                 .Rail("VIDEO/Run1/UDAS", "7:UNUSED", "time_ns,Current,Voltage\n0,1,1\n");
-            string template = suite.Template("Template\nChannel|V (Volts)|I (mA)|Power (mW)\n3_4\n5\n6\n9\n3_8", JobTests.ScoreSheet);
+            string template = suite.Template("Template\nChannel|V (Volts)|I (mA)|Power (mW)\n3_4\n5\n6\n9\n3_8", CommandLineTests.ScoreSheet);
 
             string output = suite.Run("-dir", suite.Dir, "-template", template);
 
@@ -67,8 +67,8 @@ public class RuleTests
         using (Suite suite = new Suite())
         {
             foreach (string run in new[] { "VIDEO/Run1", "VIDEO/Run2_cold", "VIDEO/Baseline", "A_TEST_NAME_OF_27_CHARACTERS/Run1" })
-                suite.Rail(run + "/UDAS", "0:VBAT", JobTests.Vbat);
-            string template = suite.Template(JobTests.RailsTemplate, "video (1)\nkept\nChannel|V (Volts)|I (mA)|Power (mW)\n0", JobTests.ScoreSheet);
+                suite.Rail(run + "/UDAS", "0:VBAT", CommandLineTests.Vbat);
+            string template = suite.Template(CommandLineTests.RailsTemplate, "video (1)\nkept\nChannel|V (Volts)|I (mA)|Power (mW)\n0", CommandLineTests.ScoreSheet);
 
             string output = suite.Run("-dir", suite.Dir, "-template", template);
 
@@ -103,7 +103,7 @@ public class RuleTests
     {
         using (Suite suite = new Suite())
         {
-            suite.Rail("VIDEO/Run1/UDAS", "0:VBAT", JobTests.Vbat)
+            suite.Rail("VIDEO/Run1/UDAS", "0:VBAT", CommandLineTests.Vbat)
                 .File("VIDEO/dumps/clock_rpm.txt", "gcc_cpu_clk,1200\ngcc_gpu_clk,fast\n")
                 .File("VIDEO/dumps/gdhs.txt", "\ngdsc_gpu,On\n\n");
 
@@ -142,11 +142,11 @@ public class RuleTests
     {
         using (Suite suite = new Suite())
         {
-            suite.Rail("VIDEO/Run1/UDAS", "0:VBAT", JobTests.Vbat);
+            suite.Rail("VIDEO/Run1/UDAS", "0:VBAT", CommandLineTests.Vbat);
             suite.UseCase("VIDEO/Run1", "Intervals\nID|Enter (ns)|Exit (ns)\nRun1_main|0|1000\nx_id_sleep|0|0",
                 "Metrics\nMetric ID|Value\ncam_adjustment|1\ngpu_adjustments|2\ndisplay'|3\nfps|4\nbad'|n/a");
 
-            string output = suite.Run("-dir", suite.Dir, "-template", suite.Template(JobTests.RailsTemplate + "\ndisplay'", JobTests.ScoreSheet));
+            string output = suite.Run("-dir", suite.Dir, "-template", suite.Template(CommandLineTests.RailsTemplate + "\ndisplay'", CommandLineTests.ScoreSheet));
 
             using (XLWorkbook book = suite.Output())
             {
@@ -166,11 +166,11 @@ public class RuleTests
     {
         using (Suite suite = new Suite())
         {
-            suite.Rail("VIDEO/Run1/UDAS", "0:VBAT", JobTests.Vbat).Rail("VIDEO/Run2/UDAS", "0:VBAT", "time_ns,Current,Voltage\n0,5,4\n")
+            suite.Rail("VIDEO/Run1/UDAS", "0:VBAT", CommandLineTests.Vbat).Rail("VIDEO/Run2/UDAS", "0:VBAT", "time_ns,Current,Voltage\n0,5,4\n")
                 .File("metrics.json", "{\"TestCases\": [{\"Name\": \"VIDEO\", \"Iteration\": 2, \"State\": \"Sleep\", \"Metrics\": {\"Frame Rate\": 30}}," +
                     "{\"Name\": \"OTHER\", \"Iteration\": 1, \"State\": \"Awake\", \"Metrics\": {\"Frame Rate\": 15}}]}");
 
-            suite.Run("-dir", suite.Dir, "-qute", "-template", suite.Template(JobTests.QuteSheet, JobTests.ScoreSheet));
+            suite.Run("-dir", suite.Dir, "-qute", "-template", suite.Template(CommandLineTests.QuteSheet, CommandLineTests.ScoreSheet));
 
             using (XLWorkbook output = suite.Output())
             {

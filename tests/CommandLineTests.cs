@@ -3,15 +3,15 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>One test per job of the command line, each through the program's entry point.</summary>
-public class JobTests
+/// <summary>One test per way of running the command line, each through the program's entry point.</summary>
+public class CommandLineTests
 {
     internal const string RailsTemplate = "Template\nChannel|V (Volts)|I (mA)|Power (mW)\n0";
     internal const string ScoreSheet = "Score\nRaw Results|Run1|Run2|Run3";
     internal const string Vbat = "time_ns,Current,Voltage\n0,100,4\n1000,300,4\n";
 
     [Fact]
-    public void Job01_WrongCommandLinePrintsUsage()
+    public void WrongCommandLinePrintsUsage()
     {
         using (Suite suite = new Suite())
         {
@@ -29,7 +29,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job02_WholeSuiteWithoutTemplateWritesDumpsWorkbook()
+    public void WholeSuiteWithoutTemplateWritesDumpsWorkbook()
     {
         using (Suite suite = new Suite())
         {
@@ -53,7 +53,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job03_DumpTablesReachBothWorkbooks()
+    public void DumpTablesReachBothWorkbooks()
     {
         using (Suite suite = new Suite())
         {
@@ -82,7 +82,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job04_TemplateGetsPowerRailSheetPerRun()
+    public void TemplateGetsPowerRailSheetPerRun()
     {
         using (Suite suite = new Suite())
         {
@@ -101,7 +101,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job05_PmuDumpOfCrashRunFillsTestSheet()
+    public void PmuDumpOfCrashRunFillsTestSheet()
     {
         using (Suite suite = new Suite())
         {
@@ -119,7 +119,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job06_ScoresGoUnderTheirRunColumns()
+    public void ScoresGoUnderTheirRunColumns()
     {
         using (Suite suite = new Suite())
         {
@@ -141,7 +141,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job07_SingleRunReadsThatRunOnly()
+    public void SingleRunReadsThatRunOnly()
     {
         using (Suite suite = new Suite())
         {
@@ -159,7 +159,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job08_ManualBreakdownNamesEachUdasFolderTestData()
+    public void ManualBreakdownNamesEachUdasFolderTestData()
     {
         using (Suite suite = new Suite())
         {
@@ -179,7 +179,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job09_UseCaseGivesPowerPerIntervalAndVirtualRails()
+    public void UseCaseGivesPowerPerIntervalAndVirtualRails()
     {
         using (Suite suite = new Suite())
         {
@@ -203,7 +203,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job10_IntervalsBreakdownReadsEachIntervalFromItsFolder()
+    public void IntervalsBreakdownReadsEachIntervalFromItsFolder()
     {
         using (Suite suite = new Suite())
         {
@@ -222,7 +222,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job11_CpdmSheetInUseCaseOutput()
+    public void CpdmSheetInUseCaseOutput()
     {
         using (Suite suite = new Suite())
         {
@@ -241,7 +241,7 @@ public class JobTests
         "ID|Iteration|State|Measured mA|Sleep mA|Adjustment mA|Awake mA|Frame Rate|Notes";
 
     [Fact]
-    public void Job12_QuteDashboardGetsStationBlockAndRunRows()
+    public void QuteDashboardGetsStationBlockAndRunRows()
     {
         using (Suite suite = new Suite())
         {
@@ -272,7 +272,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job13_SavedOutputGoesThroughExcelAndRunEndsCleanly()
+    public void SavedOutputGoesThroughExcelAndRunEndsCleanly()
     {
         using (Suite suite = new Suite())
         {
