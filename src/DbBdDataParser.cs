@@ -215,7 +215,7 @@ namespace DB_BD_Data_Parser
                 Log.WriteLine("PLL Items - " + (testCaseData.PllDumpItems != null ? testCaseData.PllDumpItems.Count.ToString() : "0"));
                 Log.WriteLine("GDHS Items - " + (testCaseData.GdhsDumpItems != null ? testCaseData.GdhsDumpItems.Count.ToString() : "0"));
                 Log.WriteLine("Clock Items - " + (testCaseData.ClockDumpItems != null ? testCaseData.ClockDumpItems.Count.ToString() : "0"));
-                Log.WriteLine("PMU Items - " + (testCaseData.PmuDumpItems != null ? "1" : "0"));
+                Log.WriteLine("PMU Items - " + (testCaseData.PmuDumpItemPath != null ? "1" : "0"));
                 Log.WriteLine("Power Runs - " + (testCaseData.RunToPowerRailItemsMap != null ? testCaseData.RunToPowerRailItemsMap.Count.ToString() : "0"));
                 foreach (string run in testCaseData.RunToPowerRailItemsMap.Keys)
                 {
@@ -323,9 +323,9 @@ namespace DB_BD_Data_Parser
                 if (String.IsNullOrWhiteSpace(testCase))
                     continue;
 
-                foreach (var kpv in scoresItemsMap)
+                foreach (var kvp in scoresItemsMap)
                 {
-                    string runid = kpv.Key;
+                    string runid = kvp.Key;
 
                     int setColumn;
                     
@@ -968,7 +968,7 @@ namespace DB_BD_Data_Parser
             {
                 TestCaseData testCaseData = testCaseDatas[testCaseId];
 
-                if (testCaseData.PmuDumpItems == null)
+                if (testCaseData.PmuDumpItemPath == null)
                     continue;
                 // this is the magic to tell the difference between two regular pmu and one forced crash pmu, append to the testcase id
 
@@ -984,7 +984,7 @@ namespace DB_BD_Data_Parser
                         opts.UseCommaDelimiter = true;
                         // The whole PMU csv is imported from A1 onward. Every sheet whose name
                         // matches case-insensitively receives the import.
-                        doc.ImportText(testCaseData.PmuDumpItems, "A1", opts);
+                        doc.ImportText(testCaseData.PmuDumpItemPath, "A1", opts);
                     }
                 }
             }
@@ -1541,12 +1541,12 @@ namespace DB_BD_Data_Parser
             if (result.HasError)
                 return result;
 
-            ExcelWorkbookWriter xmlWriter = new ExcelWorkbookWriter();
+            ExcelWorkbookWriter workbookWriter = new ExcelWorkbookWriter();
             // The generic workbook is always written to dumps.xlsx in the suite directory,
             // replacing any earlier file with that name.
             string excelFilePath = Path.Combine(testSuiteDirectory, "dumps.xlsx");
 
-            return xmlWriter.WriteWorkBook(excelFilePath, spreadsheets);
+            return workbookWriter.WriteWorkBook(excelFilePath, spreadsheets);
         }
         #endregion
         #region QUTE Population
@@ -1779,36 +1779,36 @@ namespace DB_BD_Data_Parser
 
                     if ( metric_item != null && metric_item.Metrics != null )
                     {
-                        foreach ( var kpv in metric_item.Metrics )
+                        foreach ( var kvp in metric_item.Metrics )
                         {
-                            switch (kpv.Key.ToLower())
+                            switch (kvp.Key.ToLower())
                             {
                                 case "tx level lower bound dbm":
-                                    doc.SetCellValue((row + 1), (sc_tx_lower + 1), kpv.Value.ToString());
+                                    doc.SetCellValue((row + 1), (sc_tx_lower + 1), kvp.Value.ToString());
                                     break;
                                 case "tx level upper bound dbm":
-                                    doc.SetCellValue((row + 1), (sc_tx_upper + 1), kpv.Value.ToString());
+                                    doc.SetCellValue((row + 1), (sc_tx_upper + 1), kvp.Value.ToString());
                                     break;
                                 case "tx level step size db":
-                                    doc.SetCellValue((row + 1), (sc_tx_step + 1), kpv.Value.ToString());
+                                    doc.SetCellValue((row + 1), (sc_tx_step + 1), kvp.Value.ToString());
                                     break;
                                 case "frame rate":
-                                    doc.SetCellValue((row + 1), (sc_frame + 1), Math.Round((double)kpv.Value, 1));
+                                    doc.SetCellValue((row + 1), (sc_frame + 1), Math.Round((double)kvp.Value, 1));
                                     break;
                                 case "throughput dl mbps":
-                                    doc.SetCellValue((row + 1), (sc_throughput_dl + 1), (double)kpv.Value);
+                                    doc.SetCellValue((row + 1), (sc_throughput_dl + 1), (double)kvp.Value);
                                     break;
                                 case "throughput ul mbps":
-                                    doc.SetCellValue((row + 1), (sc_throughput_ul + 1), (double)kpv.Value);
+                                    doc.SetCellValue((row + 1), (sc_throughput_ul + 1), (double)kvp.Value);
                                     break;
                                 case "rf band/s":
-                                    doc.SetCellValue((row + 1), (sc_band + 1), kpv.Value.ToString());
+                                    doc.SetCellValue((row + 1), (sc_band + 1), kvp.Value.ToString());
                                     break;
                                 case "camera/s resolution mp":
-                                    doc.SetCellValue((row + 1), (sc_resolution + 1), (double)kpv.Value);
+                                    doc.SetCellValue((row + 1), (sc_resolution + 1), (double)kvp.Value);
                                     break;
                                 case "notes":
-                                    doc.SetCellValue((row + 1), (sc_note + 1), kpv.Value.ToString());
+                                    doc.SetCellValue((row + 1), (sc_note + 1), kvp.Value.ToString());
                                     break;
                             }
                         }

@@ -17,9 +17,9 @@ namespace DB_BD_Data_Parser
         public Dictionary<string, ClockDumpItem> ClockDumpItems { get; set; }
         public Dictionary<string, GdhsDumpItem> GdhsDumpItems { get; set; }
         /// <summary>
-        /// A single string, unlike the other dumps, which are dictionaries keyed by name.
+        /// The PMU dump csv's path, unlike the other dumps, which are dictionaries keyed by name.
         /// </summary>
-        public string PmuDumpItems { get; set; }
+        public string PmuDumpItemPath { get; set; }
         public Dictionary<string, ScoresDumpItem> ScoresItemsMap { get; set; }
         /// <summary>
         /// Outer key is a run, inner key a rail; each run keeps its own set of power rail results.
@@ -32,14 +32,14 @@ namespace DB_BD_Data_Parser
         /// </summary>
         public TestCaseData(string testCaseId, Dictionary<string, PllDumpItem> pllDumpItems = null,
             Dictionary<string, ClockDumpItem> clockDumpItems = null, Dictionary<string, GdhsDumpItem> gdhsDumpItems = null,
-          string pmuDumpItems = null, Dictionary<string, ScoresDumpItem> benchmarkScores = null,
+          string pmuDumpItemPath = null, Dictionary<string, ScoresDumpItem> benchmarkScores = null,
             Dictionary<string, Dictionary<string, DbBdPowerRailItem>> runToPowerRailItemsMap = null)
         {
             TestCaseId = testCaseId;
             PllDumpItems = pllDumpItems;
             ClockDumpItems = clockDumpItems;
             GdhsDumpItems = gdhsDumpItems;
-            PmuDumpItems = pmuDumpItems;
+            PmuDumpItemPath = pmuDumpItemPath;
             ScoresItemsMap = benchmarkScores;
             RunToPowerRailItemsMap = runToPowerRailItemsMap;
         }
